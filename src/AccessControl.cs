@@ -470,7 +470,6 @@ namespace AccessControl
 
             dgTxAccessTable.Invoke(new MethodInvoker(() =>
             {
-                int chg = 0;
                 int index = -1;
 
                 // RowCount - 2 is the last real row, because the Tx grid keeps a new-row
@@ -478,11 +477,11 @@ namespace AccessControl
                 // the newline is compared.
                 if (dgTxAccessTable.RowCount >= 1 && txIP != dgTxAccessTable[0, dgTxAccessTable.RowCount - 2].Value.GetString("").Split(new[] { '\n', '\r' })[0])
                 {
-                    chg = 1;
                     DataGridViewRow row = new DataGridViewRow();
                     row.Height = dgTxAccessTable.RowTemplate.Height;     
                     int digTAT_RowCount = dgTxAccessTable.Rows.Add(row);
                     dgTxAccessTable[0, digTAT_RowCount].Value = txIP;
+                    index = digTAT_RowCount;
                 }
                 else
                 {
@@ -503,19 +502,6 @@ namespace AccessControl
                     int digTAT_RowCount = dgTxAccessTable.Rows.Add(row);
                     dgTxAccessTable[0, digTAT_RowCount].Value = txIP;
                     index = digTAT_RowCount;
-                }
-
-                // chg marks that a row was appended in the first branch. That row's group cells
-                // start as unchecked icons.
-                if (chg == 1)
-                {
-                    for (int i = 1; i < NUM_GROUPS + 1; i++)
-                    {
-                        dgTxAccessTable[i, index] = new DataGridViewImageCell(valueIsIcon: true)
-                        {
-                            Value = new Icon("unchecked.ico")
-                        };
-                    }
                 }
 
                 // Each listed number checks the column with the same index. Numbers outside 1..32
@@ -1927,14 +1913,39 @@ namespace AccessControl
         {
             OpenFileDialog dlg = new OpenFileDialog();
             dlg.Filter = "acg|*.acg";
-            bool bSkip = false;
 
             if (dlg.ShowDialog() != DialogResult.OK)
                 return;
 
+            LoadAccessLines(File.ReadAllLines(dlg.FileName));
+        }
+
+        /// <summary>
+        /// Set as the listener's callback with one access server's answers: timestamp, group list,
+        /// tx list and user list, one a line. They replace the shown tables only when the timestamp
+        /// is hex and newer than what is shown.
+        /// </summary>
+        private void UpdateAccessTable(string ip, string str)
+        {
+            this.Invoke(new MethodInvoker(() =>
+            {
+                string[] values = str.Split('\n');
+                ulong ts;
+
+                if (values.Length >= 4 && ulong.TryParse(values[0], System.Globalization.NumberStyles.AllowHexSpecifier, null, out ts) && ts > UI_AccessStamp)
+                {
+                    LoadAccessLines(new[] { "ac_timestamp=" + values[0], "ac_grouplist=" + values[1], "ac_txlist=" + values[2], "ac_userlist=" + values[3] });
+                }
+            }));
+        }
+
+        private void LoadAccessLines(IEnumerable<string> lines)
+        {
+            bool bSkip = false;
+
             // Lines have the form key=value. Only lines after ac_timestamp count, and each
             // ac_timestamp line clears the tables and starts over.
-            foreach (var line in File.ReadAllLines(dlg.FileName))
+            foreach (var line in lines)
             {
                 string[] info = line.Split('=');
 

@@ -7,7 +7,7 @@ namespace AccessControl
     /// <summary>
     /// Helpers for the rights enum and for reading colon-separated access tables from text files.
     /// </summary>
-    public class UserAccessUtil
+    public static class UserAccessUtil
     {
         private static readonly string[] __UserAccessRight = new string[] { "Disabled", "View", "Control" };
 
@@ -88,7 +88,7 @@ namespace AccessControl
             if (i > 2) i = 0;
             return (UserAccessRight)i;
         }
-        public static String GetUserAccessRightDesc(UserAccessRight right)
+        public static String GetUserAccessRightDesc(this UserAccessRight right)
         {
             return right.ToString("G");
         }
