@@ -1,0 +1,57 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace AccessControl.Tests
+{
+    /// <summary>
+    /// Import of an .acg file and the listener's UpdateAccessTable decode the same four keys.
+    /// </summary>
+    public class LoadTests
+    {
+        public static readonly string Groups = "Lobby,Door," + string.Join(",", Enumerable.Range(3, 30).Select(i => "Group" + i));
+        public const string TxList = "0200007F:00000005,0300007F:80000000";
+        public const string UserList = "admin:pw:XXXXXXXX:XXXXXXXX:9:E,bob:b1:00000003:00000004:1";
+        public static readonly string Expected = "127.0.0.2:1,3 127.0.0.3:32\n"
+            + "admin/pw/Chief/True/True bob/b1/Privileged User/False/False\n"
+            + "admin:" + new string('C', 32) + " bob:VVC" + new string('D', 29) + "\n" + Groups + "\n" + Groups;
+
+        public static string Write(string text)
+        {
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".acg");
+            File.WriteAllText(file, text);
+            return file;
+        }
+
+        public static void Import(AccessControl f, string file)
+        {
+            Gui.Dialogs(() => Gui.Get<Button>(f, "btnImport").PerformClick(), file);
+        }
+
+        [Fact]
+        public void ImportShowsEachTxAndUserOnce()
+        {
+            var f = Gui.Open();
+            Import(f, Write("ac_timestamp=2F000000\nac_txlist=" + TxList + "\nac_userlist=" + UserList + "\nac_grouplist=" + Groups + "\n"));
+            Assert.Equal(Expected, Gui.Tables(f));
+            f.Hide();
+        }
+
+        [Fact]
+        public void UpdateAccessTableTakesOnlyANewerTimestamp()
+        {
+            var f = Gui.Open();
+            string empty = Gui.Tables(f);
+            Gui.Call(f, "UpdateAccessTable", "127.0.0.2", "\n\n\n\n");
+            Assert.Equal(empty, Gui.Tables(f));
+
+            Gui.Call(f, "UpdateAccessTable", "127.0.0.2", "2F000000\n" + Groups + "\n" + TxList + "\n" + UserList + "\n");
+            Assert.Equal(Expected, Gui.Tables(f));
+
+            Gui.Call(f, "UpdateAccessTable", "127.0.0.3", "2EFFFFFF\n" + Groups + "\n0400007F:00000001\n\n");
+            Assert.Equal(Expected, Gui.Tables(f));
+            f.Hide();
+        }
+    }
+}
