@@ -349,6 +349,9 @@ namespace AccessControl
 
         private void InitDGUserList()
         {
+            // Under Mono a current cell still in edit mode outlives Clear as a cell of a removed
+            // row, and the next Clear throws on it, so the edit is dropped first.
+            dgUserList.CancelEdit();
             dgUserList.Rows.Clear();
         }
 
@@ -832,12 +835,12 @@ namespace AccessControl
 
                     if (bMasterTimeout)
                     {
-                        msg = "(M)" + AccessServerIP + " Saving settings timed out!" + Environment.NewLine;
+                        msg += "(M)" + AccessServerIP + " Saving settings timed out!" + Environment.NewLine;
                     }
 
                     if (bSlaveTimeout)
                     {
-                        msg = "(S)" + AccessSlaveIP + " Saving settings timed out!" + Environment.NewLine;
+                        msg += "(S)" + AccessSlaveIP + " Saving settings timed out!" + Environment.NewLine;
                     }
                 }
                 else

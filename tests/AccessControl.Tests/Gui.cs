@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -58,6 +60,16 @@ namespace AccessControl.Tests
             form.Show();
             Assert.True(Pump(() => form.Text.Contains("(")));
             return form;
+        }
+
+        /// <summary>
+        /// Hides a window and connects its listener's socket to a peer that never sends, so that
+        /// only the next window's listener receives on the shared port.
+        /// </summary>
+        public static void Close(AccessControl f)
+        {
+            Get<UdpClient>(Get<NetUserAccessListener>(f, "udpAS"), "udpClient").Client.Connect(new IPEndPoint(IPAddress.Loopback, 9));
+            f.Hide();
         }
 
         public static DataGridView Grid(AccessControl f, string name)
@@ -116,14 +128,14 @@ namespace AccessControl.Tests
         }
 
         /// <summary>
-        /// "ip:groups" for each Tx row, groups being the image cells. Mono's cell indexer inserts
+        /// "ip:groups" for each Tx row (the device name left out), groups being the image cells. Mono's cell indexer inserts
         /// rather than replaces, so a row may hold more cells than the grid has columns.
         /// </summary>
         public static string TxRows(AccessControl f)
         {
             var dg = Grid(f, "dgTxAccessTable");
             return string.Join(" ", dg.Rows.Cast<DataGridViewRow>().Skip(1).Where(r => r.Cells[0].Value != null).Select(r =>
-                r.Cells[0].Value + ":" + string.Join(",", r.Cells.Cast<DataGridViewCell>().Take(33).Where(c => c is DataGridViewImageCell).Select(c => c.ColumnIndex))));
+                r.Cells[0].Value.ToString().Split('\n')[0] + ":" + string.Join(",", r.Cells.Cast<DataGridViewCell>().Take(33).Where(c => c is DataGridViewImageCell).Select(c => c.ColumnIndex))));
         }
 
         /// <summary>

@@ -35,7 +35,7 @@ namespace AccessControl.Tests
             var f = Gui.Open();
             Import(f, Write("ac_timestamp=2F000000\nac_txlist=" + TxList + "\nac_userlist=" + UserList + "\nac_grouplist=" + Groups + "\n"));
             Assert.Equal(Expected, Gui.Tables(f));
-            f.Hide();
+            Gui.Close(f);
         }
 
         [Fact]
@@ -51,7 +51,7 @@ namespace AccessControl.Tests
 
             Gui.Call(f, "UpdateAccessTable", "127.0.0.3", "2EFFFFFF\n" + Groups + "\n0400007F:00000001\n\n");
             Assert.Equal(Expected, Gui.Tables(f));
-            f.Hide();
+            Gui.Close(f);
         }
     }
 }
