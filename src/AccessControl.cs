@@ -1465,6 +1465,12 @@ namespace AccessControl
             }
 
             dg[colIndex, rowIndex] = cell;
+
+            // Mono's cell indexer inserts rather than replaces, so the cell it pushed right goes.
+            if (dg.Rows[rowIndex].Cells.Count > dg.ColumnCount)
+            {
+                dg.Rows[rowIndex].Cells.RemoveAt(colIndex + 1);
+            }
         }
 
         private void dgTxAccessTable_CellEndEdit(object sender, DataGridViewCellEventArgs e)

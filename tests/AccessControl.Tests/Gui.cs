@@ -64,11 +64,15 @@ namespace AccessControl.Tests
 
         /// <summary>
         /// Hides a window and connects its listener's socket to a peer that never sends, so that
-        /// only the next window's listener receives on the shared port.
+        /// only the next window's listener receives on the shared port; should the listener rebuild
+        /// its socket (as it does when the runner aborts its thread), it takes a free one.
         /// </summary>
         public static void Close(AccessControl f)
         {
-            Get<UdpClient>(Get<NetUserAccessListener>(f, "udpAS"), "udpClient").Client.Connect(new IPEndPoint(IPAddress.Loopback, 9));
+            var listener = Get<NetUserAccessListener>(f, "udpAS");
+            Get<UdpClient>(listener, "udpClient").Client.Connect(new IPEndPoint(IPAddress.Loopback, 9));
+            listener.LocalIP = "127.0.0.1";
+            listener.Port = 0;
             f.Hide();
         }
 
@@ -121,8 +125,12 @@ namespace AccessControl.Tests
             Call(dg, "OnCellClick", new DataGridViewCellEventArgs(col, row));
         }
 
+        /// <summary>
+        /// Gives a cell its value as an edit would and ends the edit; row -1 adds a row first.
+        /// </summary>
         public static void Type(DataGridView dg, int col, int row, object value)
         {
+            row = row < 0 ? dg.Rows.Add() : row;
             dg[col, row].Value = value;
             Call(dg, "OnCellEndEdit", new DataGridViewCellEventArgs(col, row));
         }

@@ -39,6 +39,19 @@ namespace AccessControl.Tests
         }
 
         [Fact]
+        public void ImportKeepsTheFirstOfAnEntryAndDropsMisshapenOnes()
+        {
+            var f = Gui.Open();
+            Import(f, Write("ac_txlist=0500007F:00000001\nac_timestamp=30000000\nac_txlist=0200007F:00000003,0200007F:00000004\n"
+                + "ac_userlist=amy:p:XXXXXXXX:00000000:5,amy:q:00000000:00000000,ben:p:123:00000000,cat:p:00000000:00000001:1:E\nac_grouplist=A,B\n"));
+            Assert.Equal("127.0.0.2:1,2", Gui.TxRows(f));
+            Assert.Equal("amy/p/User/False/False cat/p/Privileged User/False/False", Gui.Users(f));
+            Assert.Equal("amy:" + new string('V', 32) + " cat:C" + new string('D', 31), Gui.Rights(f));
+            Assert.Equal(string.Join(",", Enumerable.Range(1, 32).Select(i => "Group" + i)), Gui.Titles(f));
+            Gui.Close(f);
+        }
+
+        [Fact]
         public void UpdateAccessTableTakesOnlyANewerTimestamp()
         {
             var f = Gui.Open();
