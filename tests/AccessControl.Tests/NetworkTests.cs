@@ -72,7 +72,7 @@ namespace AccessControl.Tests
         }
 
         [Fact]
-        public void WriteStoresTheTablesOnTheMasterAndRefreshReadsThemBack()
+        public void WriteStoresTheTablesOnTheMasterAndReadAndRefreshLoadThemBack()
         {
             using (var tx1 = new Device("127.0.0.2", "TX-1", "n"))
             using (var tx2 = new Device("127.0.0.3", "TX-2", "n"))
@@ -87,6 +87,9 @@ namespace AccessControl.Tests
                 Assert.Equal("e_access_server:y\ne_update_access\n", tx1["events"]);
                 Assert.True(Gui.Pump(() => tx2["events"] == "u_query_privilege\n"));
 
+                Gui.Get<Button>(f, "btnReadFromAS").PerformClick();
+                Assert.Equal("", Gui.TxRows(f));
+                Assert.True(Gui.Pump(() => Gui.Tables(f) == LoadTests.Expected), Gui.Tables(f));
                 Gui.Get<Button>(f, "btnRefresh").PerformClick();
                 Assert.Equal("", Gui.TxRows(f));
                 Assert.True(Gui.Pump(() => Gui.Tables(f) == LoadTests.Expected), Gui.Tables(f));
