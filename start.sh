@@ -10,6 +10,7 @@ if [ "$1" != --inside ]; then
 fi
 python3 stubs/device.py 127.0.0.2 TX-1 10.77.0.1 state/TX-1 y &
 python3 stubs/device.py 127.0.0.3 TX-2 10.77.0.1 state/TX-2 n &
-trap 'kill $(jobs -p)' EXIT
+trap 'trap - EXIT INT TERM; kill 0' EXIT INT TERM
 cd src/bin/Debug/net48
-if [ -n "$DISPLAY" ]; then mono AccessControl.exe; else xvfb-run -a mono AccessControl.exe; fi
+if [ -n "$DISPLAY" ]; then mono AccessControl.exe & else xvfb-run -a mono AccessControl.exe & fi
+wait $!
