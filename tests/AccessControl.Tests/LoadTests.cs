@@ -17,23 +17,28 @@ namespace AccessControl.Tests
             + "admin/pw/Chief/True/True bob/b1/Privileged User/False/False\n"
             + "admin:" + new string('C', 32) + " bob:VVC" + new string('D', 29) + "\n" + Groups + "\n" + Groups;
 
-        public static string Write(string text)
+        internal static string Write(string text)
         {
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".acg");
             File.WriteAllText(file, text);
             return file;
         }
 
-        public static void Import(AccessControl f, string file)
+        internal static void Import(AccessControl f, string file)
         {
             Gui.Dialogs(() => Gui.Get<Button>(f, "btnImport").PerformClick(), file);
+        }
+
+        internal static void ImportSample(AccessControl f)
+        {
+            Import(f, Write("ac_timestamp=2F000000\nac_txlist=" + TxList + "\nac_userlist=" + UserList + "\nac_grouplist=" + Groups + "\n"));
         }
 
         [Fact]
         public void ImportShowsEachTxAndUserOnce()
         {
             var f = Gui.Open();
-            Import(f, Write("ac_timestamp=2F000000\nac_txlist=" + TxList + "\nac_userlist=" + UserList + "\nac_grouplist=" + Groups + "\n"));
+            ImportSample(f);
             Assert.Equal(Expected, Gui.Tables(f));
             Gui.Close(f);
         }

@@ -42,11 +42,6 @@ namespace AccessControl.Tests
             return Gui.Dialogs(() => Gui.Get<Button>(f, "btnWriteToAS").PerformClick());
         }
 
-        static void ImportSample(AccessControl f)
-        {
-            LoadTests.Import(f, LoadTests.Write("ac_timestamp=2F000000\nac_txlist=" + LoadTests.TxList + "\nac_userlist=" + LoadTests.UserList + "\nac_grouplist=" + LoadTests.Groups + "\n"));
-        }
-
         [Fact]
         public void DiscoveryListsTheDeviceAndNamesItsTxRow()
         {
@@ -78,7 +73,7 @@ namespace AccessControl.Tests
             using (var tx2 = new Device("127.0.0.3", "TX-2", "n"))
             {
                 var f = Discover("127.0.0.2 TX-1");
-                ImportSample(f);
+                LoadTests.ImportSample(f);
                 Assert.Equal("Settings Saved To (M)127.0.0.2", Write(f, "127.0.0.2"));
                 Assert.Equal(LoadTests.TxList, tx1["ac_txlist"]);
                 Assert.Equal(LoadTests.UserList, tx1["ac_userlist"]);
@@ -104,7 +99,7 @@ namespace AccessControl.Tests
             using (var tx2 = new Device("127.0.0.3", "TX-2", "n"))
             {
                 var f = Discover("127.0.0.2 TX-1", "127.0.0.3 TX-2");
-                ImportSample(f);
+                LoadTests.ImportSample(f);
                 string nl = Environment.NewLine;
                 Menu(f, "127.0.0.3", "Set as Slave");
                 Assert.True(Gui.Pump(() => tx2["events"] == "e_access_server:s\n"));

@@ -168,7 +168,7 @@ namespace AccessControl.Tests
         public void ExportWritesTheDeviceFormatAndImportsBack()
         {
             var f = Gui.Open();
-            LoadTests.Import(f, LoadTests.Write("ac_timestamp=2F000000\nac_txlist=" + LoadTests.TxList + "\nac_userlist=" + LoadTests.UserList + "\nac_grouplist=" + LoadTests.Groups + "\n"));
+            LoadTests.ImportSample(f);
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".acg");
             Gui.Dialogs(() => Gui.Get<Button>(f, "btnExport").PerformClick(), file);
             var lines = File.ReadAllLines(file);
