@@ -93,6 +93,19 @@ namespace AccessControl.Tests
         }
 
         [Fact]
+        public void WriteAsksForAServerAndReportsASilentMaster()
+        {
+            using (var tx1 = new Device("127.0.0.2", "TX-1", "n"))
+            {
+                var f = Discover("127.0.0.2 TX-1");
+                Assert.Equal("Please specify an Access Server", Gui.Dialogs(() => Gui.Get<Button>(f, "btnWriteToAS").PerformClick()));
+                tx1.Pause();
+                Assert.Equal("(M)127.0.0.2 Saving settings timed out!" + Environment.NewLine, Write(f, "127.0.0.2"));
+                Gui.Close(f);
+            }
+        }
+
+        [Fact]
         public void SlaveIsSetWrittenUnsetAndReportedWhenSilent()
         {
             using (var tx1 = new Device("127.0.0.2", "TX-1", "n"))
