@@ -136,8 +136,9 @@ namespace AccessControl.Tests
         }
 
         /// <summary>
-        /// "ip:groups" for each Tx row (the device name left out), groups being the image cells. Mono's cell indexer inserts
-        /// rather than replaces, so a row may hold more cells than the grid has columns.
+        /// "ip:groups" for each Tx row (the device name left out), groups being the image cells.
+        /// Mono's cell indexer inserts rather than replaces, so a row may hold more cells than the
+        /// grid has columns.
         /// </summary>
         public static string TxRows(AccessControl f)
         {
