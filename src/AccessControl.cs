@@ -515,9 +515,9 @@ namespace AccessControl
                     {
                         if (digTAT_Rows.ColumnIndex > 0 && digTAT_Rows.ColumnIndex == Convert.ToInt32(valueBuffer))
                         {
-                            dgTxAccessTable[digTAT_Rows.ColumnIndex, index] = new DataGridViewImageCell(valueIsIcon: true)
+                            dgTxAccessTable[digTAT_Rows.ColumnIndex, index] = new DataGridViewImageCell(valueIsIcon: false)
                             {
-                                Value = new Icon("checked.ico")
+                                Value = new Icon("checked.ico").ToBitmap()
                             };
                             break;
                         }
@@ -1460,8 +1460,8 @@ namespace AccessControl
             }
             else
             {
-                cell = new DataGridViewImageCell(true);
-                cell.Value = new Icon("checked.ico");
+                cell = new DataGridViewImageCell(false);
+                cell.Value = new Icon("checked.ico").ToBitmap();
             }
 
             dg[colIndex, rowIndex] = cell;

@@ -40,6 +40,8 @@ namespace AccessControl.Tests
             var f = Gui.Open();
             ImportSample(f);
             Assert.Equal(Expected, Gui.Tables(f));
+            Gui.Get<TabControl>(f, "tabControl2").SelectedIndex = 1;
+            Gui.Grid(f, "dgTxAccessTable").Refresh();
             Gui.Close(f);
         }
 

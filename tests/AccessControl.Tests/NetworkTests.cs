@@ -99,6 +99,7 @@ namespace AccessControl.Tests
             {
                 var f = Discover("127.0.0.2 TX-1");
                 Assert.Equal("Please specify an Access Server", Gui.Dialogs(() => Gui.Get<Button>(f, "btnWriteToAS").PerformClick()));
+                LoadTests.Import(f, LoadTests.Write("ac_timestamp=1\nac_txlist=0900000A:00000001\n"));
                 tx1.Pause();
                 Assert.Equal("(M)127.0.0.2 Saving settings timed out!" + Environment.NewLine, Write(f, "127.0.0.2"));
                 Gui.Close(f);

@@ -116,6 +116,7 @@ namespace AccessControl.Tests
             Gui.Click(dg, 5, 1);
             Gui.Click(dg, 3, 1);
             Assert.Equal("10.0.0.5:5", Gui.TxRows(f));
+            dg.Refresh();
 
             Gui.Click(dg, 2, 0);
             Assert.Equal("Group2", dg[2, 0].Value);
