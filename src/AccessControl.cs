@@ -1302,6 +1302,20 @@ namespace AccessControl
                 return;
             }
 
+            // Mono raises CellEndEdit while the edited row is still the new row, whose Value reads
+            // null until the grid has made it a real row, so the edit is handled after that.
+            if (dg.Rows[rowIndex].IsNewRow)
+            {
+                BeginInvoke(new MethodInvoker(() =>
+                {
+                    if (!dg.Rows[rowIndex].IsNewRow)
+                    {
+                        dgUserList_CellEndEdit(sender, e);
+                    }
+                }));
+                return;
+            }
+
             if (dg[colIndex, rowIndex].Value == null)
             {
                 return;
@@ -1433,6 +1447,10 @@ namespace AccessControl
                     {
                         cell.Value = groupName[1];
                         cell.ReadOnly = false;
+                        // Mono edits a cell only when its column is not read-only either, and does
+                        // not begin the edit itself. CellEndEdit makes the column read-only again.
+                        dg.Columns[colIndex].ReadOnly = false;
+                        dg.BeginEdit(true);
                     }
                 }
                 return;
@@ -1445,7 +1463,10 @@ namespace AccessControl
                 if (cell.Value == null)
                 {
                     cell.ReadOnly = false;
+                    // The same holds for the new row, read-only from RowTemplate.
+                    dg.Columns[0].ReadOnly = cell.OwningRow.ReadOnly = false;
                     cell.Style.BackColor = Color.Yellow;
+                    dg.BeginEdit(true);
                 }
                 return;
             }
@@ -1484,6 +1505,8 @@ namespace AccessControl
                 return;
             }
 
+            dg.Columns[colIndex].ReadOnly = true;
+
             if (rowIndex == 0)
             {
                 if (colIndex > 0)
@@ -1504,6 +1527,24 @@ namespace AccessControl
 
             if (colIndex > 0)
             {
+                return;
+            }
+
+            // Mono raises CellEndEdit while the edited row is still the new row, whose Value reads
+            // null until the grid has made it a real row, so the edit is handled after that.
+            if (dg.Rows[rowIndex].IsNewRow)
+            {
+                BeginInvoke(new MethodInvoker(() =>
+                {
+                    if (dg.Rows[rowIndex].IsNewRow)
+                    {
+                        dg[0, rowIndex].Style.BackColor = Color.White;
+                    }
+                    else
+                    {
+                        dgTxAccessTable_CellEndEdit(sender, e);
+                    }
+                }));
                 return;
             }
 
@@ -1566,6 +1607,10 @@ namespace AccessControl
                     {
                         cell.Value = groupName[1];
                         cell.ReadOnly = false;
+                        // Mono edits a cell only when its column is not read-only either, and does
+                        // not begin the edit itself. CellEndEdit makes the column read-only again.
+                        dg.Columns[colIndex].ReadOnly = false;
+                        dg.BeginEdit(true);
                     }
                 }
                 return;
@@ -1628,7 +1673,7 @@ namespace AccessControl
                 {
                     var groupName = dg[colIndex, 0].Value.GetString("").Replace(",", string.Empty).Replace("\"", string.Empty).LeftStr(20);
                     dg[colIndex, 0].Value = colIndex + "\n" + groupName;
-                    dg[colIndex, 0].ReadOnly = true;
+                    dg[colIndex, 0].ReadOnly = dg.Columns[colIndex].ReadOnly = true;
                     if (dgTxAccessTable.Rows.Count > 0)
                     {
                         dgTxAccessTable[colIndex, 0].Value = dg[colIndex, 0].Value;

@@ -120,19 +120,36 @@ namespace AccessControl.Tests
             return string.Join("\n", messages);
         }
 
+        /// <summary>
+        /// Clicks a cell as Mono's grid handles a mouse press on it: the cell becomes current, then
+        /// CellClick is raised.
+        /// </summary>
         public static void Click(DataGridView dg, int col, int row)
         {
+            Call(dg, "SetCurrentCellAddressCore", col, row, false, true, true);
             Call(dg, "OnCellClick", new DataGridViewCellEventArgs(col, row));
         }
 
         /// <summary>
-        /// Gives a cell its value as an edit would and ends the edit; row -1 adds a row first.
+        /// Clicks a cell and types into it through the grid's own editing: the edit begins, the
+        /// editing control (or a check box) takes the value, and the edit ends; row -1 is the new
+        /// row.
         /// </summary>
         public static void Type(DataGridView dg, int col, int row, object value)
         {
-            row = row < 0 ? dg.Rows.Add() : row;
-            dg[col, row].Value = value;
-            Call(dg, "OnCellEndEdit", new DataGridViewCellEventArgs(col, row));
+            row = row < 0 ? dg.NewRowIndex : row;
+            Click(dg, col, row);
+            dg.BeginEdit(true);
+            if (dg.EditingControl != null)
+            {
+                dg.EditingControl.Text = value.ToString();
+            }
+            else
+            {
+                ((IDataGridViewEditingCell)dg.CurrentCell).EditingCellFormattedValue = value;
+            }
+            dg.EndEdit();
+            Application.DoEvents();
         }
 
         /// <summary>

@@ -78,7 +78,7 @@ namespace AccessControl.Tests
             Assert.Equal("", dg[1, 2].Value);
 
             var levels = new List<object>();
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < 2; i++)
             {
                 Gui.Click(dg, 3, 1);
                 levels.Add(dg[3, 1].Value);
@@ -86,7 +86,7 @@ namespace AccessControl.Tests
             Assert.False(dg[5, 1].ReadOnly);
             Gui.Type(dg, 5, 1, true);
             Gui.Click(dg, 3, 1);
-            Assert.Equal(new object[] { "User", "Privileged User", "Chief", "User" }, levels.Concat(new[] { dg[3, 1].Value }));
+            Assert.Equal(new object[] { "Privileged User", "Chief", "User" }, levels.Concat(new[] { dg[3, 1].Value }));
             Assert.Equal(false, dg[5, 1].Value);
             Assert.True(dg[5, 1].ReadOnly);
 
@@ -157,6 +157,11 @@ namespace AccessControl.Tests
             Assert.Equal("carol:" + D + " bob:" + C, Gui.Rights(f));
             Gui.Click(dg, 1, 2);
             Assert.Equal("Control", dg[1, 2].Value);
+
+            Gui.Click(dg, 32, 0);
+            Gui.Type(dg, 32, 0, "Roof,Top");
+            Assert.Equal("RoofTop", Gui.Titles(f).Split(',')[31]);
+            Assert.Equal(Gui.Titles(f), Gui.Titles(f, "dgUserAccessTable"));
 
             tabs.SelectedIndex = 0;
             Delete(f, users, 0, "btnDelete_UserList");
