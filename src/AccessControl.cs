@@ -580,6 +580,10 @@ namespace AccessControl
                 row.Height = dgUserList.RowTemplate.Height;
                 row.Tag = isAdmin;                
                 int digUL_RowCount = dgUserList.Rows.Add(row);
+                // Under Mono the first row added to the cleared list becomes current, and
+                // EditOnEnter opens its empty "No." cell at once. That editor would hide the number
+                // and, holding no number, never commit, so it is closed.
+                dgUserList.CancelEdit();
 
                 dgUserList[0, digUL_RowCount].Value = index;
                 // Hidden columns 6..8 hold the name, admin and exclusive values last synced with

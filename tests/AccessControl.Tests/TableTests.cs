@@ -98,6 +98,12 @@ namespace AccessControl.Tests
 
             Delete(f, dg, 0, "btnDelete_UserList");
             Assert.Equal(new object[] { 1, "bob", 2, "" }, new[] { dg[0, 0].Value, dg[1, 0].Value, dg[0, 1].Value, dg[1, 1].Value });
+
+            LoadTests.ImportSample(f);
+            Assert.Equal("1", dg[0, 0].EditedFormattedValue);
+            Delete(f, dg, 0, "btnDelete_UserList");
+            LoadTests.ImportSample(f);
+            Assert.Equal(LoadTests.Expected.Split('\n')[1], Gui.Users(f));
             Gui.Close(f);
         }
 
