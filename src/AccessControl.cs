@@ -357,6 +357,9 @@ namespace AccessControl
 
         private void InitDGTxAccessTable()
         {
+            // Under Mono a new row that the current cell is on counts as being edited, and while
+            // so it gets no new row when the columns are rebuilt, so the edit is dropped first.
+            dgTxAccessTable.CancelEdit();
             InitDGAccessTable(dgTxAccessTable);
         }
 

@@ -134,6 +134,11 @@ namespace AccessControl.Tests
             Delete(f, dg, 1, "btnDelete_TxAccessTable");
             Assert.Equal("", Gui.TxRows(f));
             Assert.Equal("Front Main Door of t", Gui.Titles(f).Split(',')[1]);
+
+            Gui.Type(dg, 0, -1, "10.0.0.6");
+            LoadTests.ImportSample(f);
+            Gui.Type(dg, 0, -1, "10.0.0.7");
+            Assert.Equal("127.0.0.2:1,3 127.0.0.3:32 10.0.0.7:", Gui.TxRows(f));
             Gui.Close(f);
         }
 
