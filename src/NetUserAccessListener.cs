@@ -275,10 +275,12 @@ namespace AccessControl
 
                 if (udpClient.Client.Poll(ms_timeout * 1000, SelectMode.SelectRead))
                 {
-                    byte[] data2 = udpClient.Receive(ref remoteEndPoint);
-
                     try
                     {
+                        // A device whose console port is closed answers with ICMP port
+                        // unreachable, which makes Receive throw; that counts as a failed try.
+                        byte[] data2 = udpClient.Receive(ref remoteEndPoint);
+
                         if (data2.Length < 14) continue;
                         if (Encoding.Default.GetString(data2, 0, 4) != "AV9z") continue;
                         if (data2[10] != 0x80 || data2[11] != 0x02) continue;

@@ -102,6 +102,8 @@ namespace AccessControl.Tests
                 LoadTests.Import(f, LoadTests.Write("ac_timestamp=1\nac_txlist=0900000A:00000001\n"));
                 tx1.Pause();
                 Assert.Equal("(M)127.0.0.2 Saving settings timed out!" + Environment.NewLine, Write(f, "127.0.0.2"));
+                tx1.Dispose();
+                Assert.Equal("(M)127.0.0.2 Saving settings timed out!" + Environment.NewLine, Write(f, "127.0.0.2"));
                 Gui.Close(f);
             }
         }
