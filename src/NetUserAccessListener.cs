@@ -222,12 +222,14 @@ namespace AccessControl
                     Logger.ToLog(ex.ToString());
 
                     // After any failure the socket is rebuilt on the same address and port after
-                    // five seconds; the multicast group is not joined again here.
+                    // five seconds, as the constructor builds it.
                     udpClient.Client.Dispose();
                     Thread.Sleep(5000);
                     udpClient = new UdpClient();
                     IPEndPoint bindEP = new IPEndPoint(IPAddress.Parse(LocalIP), Port);
+                    udpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                     udpClient.Client.Bind(bindEP);
+                    udpClient.JoinMulticastGroup(IPAddress.Parse("225.1.0.0"), bindEP.Address);
                 }
             }
         }
