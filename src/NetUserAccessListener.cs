@@ -293,10 +293,13 @@ namespace AccessControl
 
                         if (k > 0)
                         {
-                            return Encoding.Default.GetString(data2, 14, k);
+                            string reply = Encoding.Default.GetString(data2, 14, k);
+                            udpClient.Close();
+                            return reply;
                         }
                         else
                         {
+                            udpClient.Close();
                             return "";
                         }
                     }
@@ -306,6 +309,7 @@ namespace AccessControl
                     }
                 }
             }
+            udpClient.Close();
             return defaultStr;
         }
 
