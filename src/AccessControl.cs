@@ -1159,7 +1159,7 @@ namespace AccessControl
                 for (int i = 0, c = obj.Count; i < c; i++)
                 {
                     string ip;
-                    string[] ipList = obj[i].GetString("").Split(new[] { ' ' });
+                    string[] ipList = obj[i].GetString("").Split(new[] { ' ' }, 2);
 
                     if (ipList[0].StartsWith("("))
                     {
