@@ -376,7 +376,7 @@ namespace AccessControl
         private void InitDGAccessTable(DataGridView dg)
         {
             dg.Columns.Clear();
-            int numColumns = 33;
+            int numColumns = NUM_GROUPS + 1;
 
             for (int i = 0; i <numColumns; i++)
             {
@@ -472,7 +472,7 @@ namespace AccessControl
 
             var txIP = entryBuffer[0];
             var groupStringArray = entryBuffer[1];
-            string[] list = groupStringArray.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToArray();
+            string[] list = groupStringArray.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
             dgTxAccessTable.Invoke(new MethodInvoker(() =>
             {
@@ -553,7 +553,7 @@ namespace AccessControl
             }
 
             var groupStringArray = entryBuffer[1];
-            string[] list = groupStringArray.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToArray();
+            string[] list = groupStringArray.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
             if (list.Length != NUM_GROUPS)
             {
@@ -1850,8 +1850,7 @@ namespace AccessControl
                 }
                 else
                 {
-                    int row_index = 0;                        
-                    row_index = username_row_map[origTitle];
+                    int row_index = username_row_map[origTitle];
 
                     if (origTitle != title)
                     {

@@ -29,7 +29,6 @@ namespace AccessControl
                 return;
             }
 
-            string tempStr;
             SortedList sl = new SortedList();
 
             ComboBox1.Items.Clear();
@@ -66,9 +65,8 @@ namespace AccessControl
                     }
                     if (valid)
                     {
-                        tempStr = ni.Description + " [" + ip.Address.ToString() + "]";
                         // SortedList.Add throws if two interfaces report the same address.
-                        sl.Add(ip.Address.ToString(), tempStr);
+                        sl.Add(ip.Address.ToString(), ni.Description + " [" + ip.Address.ToString() + "]");
                     }
                 }
             }
@@ -138,7 +136,7 @@ namespace AccessControl
             // The item text is "description [ip]", so the address is cut from between the first
             // brackets.
             selected_ip = ComboBox1.Items[selected_index].ToString();
-            selected_ip = selected_ip.Substring(selected_ip.IndexOf("[", 0) + 1, selected_ip.IndexOf("]", 0) + 1 - (selected_ip.IndexOf("[", 0) + 1) - 1);
+            selected_ip = selected_ip.Substring(selected_ip.IndexOf("[", 0) + 1, selected_ip.IndexOf("]", 0) - selected_ip.IndexOf("[", 0) - 1);
             DialogResult = DialogResult.OK;
             Close();
         }

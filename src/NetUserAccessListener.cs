@@ -51,7 +51,7 @@ namespace AccessControl
             // same address.
             udpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             udpClient.Client.Bind(bindEP);
-            udpClient.JoinMulticastGroup(IPAddress.Parse("225.1.0.0"), ((IPEndPoint)bindEP).Address);
+            udpClient.JoinMulticastGroup(IPAddress.Parse("225.1.0.0"), bindEP.Address);
             SequenceID = 0;
         }
 
@@ -124,7 +124,6 @@ namespace AccessControl
 
         private void TStart()
         {
-            byte[] AccessTableConsoleCommandQuery = AccessTableConsoleCommand;
             LoadAccessTable = true;
 
             _update_flag_table.Clear();
@@ -369,7 +368,7 @@ namespace AccessControl
                 if (int.TryParse(s, out i))
                 {
                     i--;
-                    if (i >= 0) v += (uint)(1U << i);
+                    if (i >= 0) v += 1U << i;
                 }
             }
             return string.Format("{0:X8}", v);

@@ -60,12 +60,7 @@ namespace AccessControl
                         {
                             // RemoveEmptyEntries means "a,,b" counts as two entries, so stray
                             // commas do not break the 32-entry check.
-                            string[] arr = ss[1].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                            string[] result = new string[arr.Length];
-                            for (int i = 0; i < result.Length; i++)
-                            {
-                                result[i] = arr[i];
-                            }
+                            string[] result = ss[1].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                             if (result.Length == 32)
                             {
                                 if (accessTable.ContainsKey(ss[0])) accessTable[ss[0]] = result;
