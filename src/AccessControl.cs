@@ -471,8 +471,8 @@ namespace AccessControl
             }
 
             var txIP = entryBuffer[0];
-            var groupStringArray = entryBuffer[1];
-            string[] list = groupStringArray.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            var groupString = entryBuffer[1];
+            string[] list = groupString.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
             dgTxAccessTable.Invoke(new MethodInvoker(() =>
             {
@@ -485,9 +485,9 @@ namespace AccessControl
                 {
                     DataGridViewRow row = new DataGridViewRow();
                     row.Height = dgTxAccessTable.RowTemplate.Height;     
-                    int digTAT_RowCount = dgTxAccessTable.Rows.Add(row);
-                    dgTxAccessTable[0, digTAT_RowCount].Value = txIP;
-                    index = digTAT_RowCount;
+                    int rowIndex = dgTxAccessTable.Rows.Add(row);
+                    dgTxAccessTable[0, rowIndex].Value = txIP;
+                    index = rowIndex;
                 }
                 else
                 {
@@ -505,20 +505,20 @@ namespace AccessControl
                 {
                     DataGridViewRow row = new DataGridViewRow();
                     row.Height = dgTxAccessTable.RowTemplate.Height;
-                    int digTAT_RowCount = dgTxAccessTable.Rows.Add(row);
-                    dgTxAccessTable[0, digTAT_RowCount].Value = txIP;
-                    index = digTAT_RowCount;
+                    int rowIndex = dgTxAccessTable.Rows.Add(row);
+                    dgTxAccessTable[0, rowIndex].Value = txIP;
+                    index = rowIndex;
                 }
 
                 // Each listed number checks the column with the same index. Numbers outside 1..32
                 // match no column.
                 foreach (string valueBuffer in list)
                 {
-                    foreach (DataGridViewCell digTAT_Rows in dgTxAccessTable.Rows[index].Cells)
+                    foreach (DataGridViewCell cell in dgTxAccessTable.Rows[index].Cells)
                     {
-                        if (digTAT_Rows.ColumnIndex > 0 && digTAT_Rows.ColumnIndex == Convert.ToInt32(valueBuffer))
+                        if (cell.ColumnIndex > 0 && cell.ColumnIndex == Convert.ToInt32(valueBuffer))
                         {
-                            dgTxAccessTable[digTAT_Rows.ColumnIndex, index] = new DataGridViewImageCell(valueIsIcon: false)
+                            dgTxAccessTable[cell.ColumnIndex, index] = new DataGridViewImageCell(valueIsIcon: false)
                             {
                                 Value = new Icon("checked.ico").ToBitmap()
                             };
@@ -552,8 +552,8 @@ namespace AccessControl
                 return;
             }
 
-            var groupStringArray = entryBuffer[1];
-            string[] list = groupStringArray.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            var groupString = entryBuffer[1];
+            string[] list = groupString.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
             if (list.Length != NUM_GROUPS)
             {
@@ -582,32 +582,32 @@ namespace AccessControl
                 DataGridViewRow row = new DataGridViewRow();
                 row.Height = dgUserList.RowTemplate.Height;
                 row.Tag = isAdmin;                
-                int digUL_RowCount = dgUserList.Rows.Add(row);
+                int rowIndex = dgUserList.Rows.Add(row);
                 // Under Mono the first row added to the cleared list becomes current, and
                 // EditOnEnter opens its empty "No." cell at once. That editor would hide the number
                 // and, holding no number, never commit, so it is closed.
                 dgUserList.CancelEdit();
 
-                dgUserList[0, digUL_RowCount].Value = index;
+                dgUserList[0, rowIndex].Value = index;
                 // Hidden columns 6..8 hold the name, admin and exclusive values last synced with
                 // the user access table. UpdateUserAccess compares against them to detect renames
                 // and admin changes.
-                dgUserList[1, digUL_RowCount].Value = dgUserList[6, digUL_RowCount].Value = userInfo[0];
-                dgUserList[2, digUL_RowCount].Value = userInfo[1];
+                dgUserList[1, rowIndex].Value = dgUserList[6, rowIndex].Value = userInfo[0];
+                dgUserList[2, rowIndex].Value = userInfo[1];
                 // The level lives in the Tag as an int; the Value is only its display text.
-                dgUserList[3, digUL_RowCount].Tag = level;
-                dgUserList[3, digUL_RowCount].Value = strPrivilegeList[level];
-                dgUserList[4, digUL_RowCount].Value = dgUserList[7, digUL_RowCount].Value = (isAdmin == "1");
+                dgUserList[3, rowIndex].Tag = level;
+                dgUserList[3, rowIndex].Value = strPrivilegeList[level];
+                dgUserList[4, rowIndex].Value = dgUserList[7, rowIndex].Value = (isAdmin == "1");
 
                 if (level == 2)
                 {
-                    dgUserList[5, digUL_RowCount].Value = dgUserList[8, digUL_RowCount].Value = (isExclusive == "1");
-                    dgUserList[5, digUL_RowCount].ReadOnly = false;
+                    dgUserList[5, rowIndex].Value = dgUserList[8, rowIndex].Value = (isExclusive == "1");
+                    dgUserList[5, rowIndex].ReadOnly = false;
                 }
                 else
                 {
-                    dgUserList[5, digUL_RowCount].Value = false;
-                    dgUserList[5, digUL_RowCount].ReadOnly = true;
+                    dgUserList[5, rowIndex].Value = false;
+                    dgUserList[5, rowIndex].ReadOnly = true;
                 }
             }));
 
@@ -615,34 +615,34 @@ namespace AccessControl
             {
                 DataGridViewRow row = new DataGridViewRow();
                 row.Height = dgUserAccessTable.RowTemplate.Height;
-                int digUAT_RowCount = dgUserAccessTable.Rows.Add(row);
+                int rowIndex = dgUserAccessTable.Rows.Add(row);
 
-                dgUserAccessTable.Rows[digUAT_RowCount].Tag = isAdmin;
-                dgUserAccessTable[0, digUAT_RowCount].Value = userInfo[0];
+                dgUserAccessTable.Rows[rowIndex].Tag = isAdmin;
+                dgUserAccessTable[0, rowIndex].Value = userInfo[0];
 
                 for (int i = 1; i <= NUM_GROUPS; i++)
                 {
-                    dgUserAccessTable[i, digUAT_RowCount] = new DataGridViewTextBoxCell();
+                    dgUserAccessTable[i, rowIndex] = new DataGridViewTextBoxCell();
                     var right = UserAccessRight.Disabled;
                     // A value that does not parse as a UserAccessRight leaves the cell without a
                     // Tag or colour, and the save code treats a null Tag as Disabled.
                     if (Enum.TryParse<UserAccessRight>(list[i - 1], out right))
                     {
-                        dgUserAccessTable[i, digUAT_RowCount].Tag = right;
-                        dgUserAccessTable[i, digUAT_RowCount].Value = right.GetUserAccessRightDesc();                        
+                        dgUserAccessTable[i, rowIndex].Tag = right;
+                        dgUserAccessTable[i, rowIndex].Value = right.GetUserAccessRightDesc();                        
                         if (right == UserAccessRight.Control)
                         {
                             // Green means Control, blue means View, and red means anything else.
                             // The same colours are used wherever a right is shown.
-                            dgUserAccessTable[i, digUAT_RowCount].Style.BackColor = Color.FromArgb(118, 232, 94);
+                            dgUserAccessTable[i, rowIndex].Style.BackColor = Color.FromArgb(118, 232, 94);
                         }
                         else if (right == UserAccessRight.View)
                         {
-                            dgUserAccessTable[i, digUAT_RowCount].Style.BackColor = Color.FromArgb(153, 217, 234);
+                            dgUserAccessTable[i, rowIndex].Style.BackColor = Color.FromArgb(153, 217, 234);
                         }
                         else
                         {
-                            dgUserAccessTable[i, digUAT_RowCount].Style.BackColor = Color.FromArgb(255, 168, 168);
+                            dgUserAccessTable[i, rowIndex].Style.BackColor = Color.FromArgb(255, 168, 168);
                         }
                     }
                 }
@@ -1040,22 +1040,22 @@ namespace AccessControl
             var dg = dgTxAccessTable;
             var sb = new StringBuilder();
 
-            foreach (DataGridViewRow dgTAT_Rows in dg.Rows)
+            foreach (DataGridViewRow row in dg.Rows)
             {
-                if (dgTAT_Rows.Cells[0].Value != null)
+                if (row.Cells[0].Value != null)
                 {
-                    dgTAT_Rows.Cells[0].ReadOnly = true;
-                    dgTAT_Rows.Cells[0].Style.BackColor = Color.White;
+                    row.Cells[0].ReadOnly = true;
+                    row.Cells[0].Style.BackColor = Color.White;
                     IPAddress tmp;
 
-                    if (IPAddress.TryParse(dgTAT_Rows.Cells[0].Value.GetString("").Split(new[] { '\n', '\r' })[0], out tmp))
+                    if (IPAddress.TryParse(row.Cells[0].Value.GetString("").Split(new[] { '\n', '\r' })[0], out tmp))
                     {
                         IList<string> buf = new List<string>();
                         for (int i = 1; i < NUM_GROUPS + 1; i++)
                         {
                             // A group counts as assigned when its cell is a DataGridViewImageCell.
                             // Clicking a group cell toggles it by swapping the cell type.
-                            if (dgTAT_Rows.Cells[i].GetType() == typeof(DataGridViewImageCell))
+                            if (row.Cells[i].GetType() == typeof(DataGridViewImageCell))
                             {
                                 buf.Add(i.ToString());
                             }
@@ -1804,64 +1804,64 @@ namespace AccessControl
 
             for (int i = 0; i < dgUserList.Rows.Count - 1; i++)
             {
-                string title = dgUserList[1, i].Value.GetString("");
-                string origTitle = dgUserList[6, i].Value == null ? null : dgUserList[6, i].Value.GetString("");
-                string lvl = dgUserList[4, i].Value == null ? "FALSE" : dgUserList[4, i].Value.GetString("").ToUpper();
+                string username = dgUserList[1, i].Value.GetString("");
+                string origUsername = dgUserList[6, i].Value == null ? null : dgUserList[6, i].Value.GetString("");
+                string isAdmin = dgUserList[4, i].Value == null ? "FALSE" : dgUserList[4, i].Value.GetString("").ToUpper();
                 string origIsAdmin = dgUserList[7, i].Value == null ? "FALSE" : dgUserList[7, i].Value.GetString("").ToUpper();
 
                 var right = UserAccessRight.Disabled;
-                dgUserList[6, i].Value = title;
+                dgUserList[6, i].Value = username;
                 dgUserList[7, i].Value = dgUserList[4, i].Value;
                 dgUserList[8, i].Value = dgUserList[5, i].Value;
 
                 // If there is no synced name, or its row is gone, a new row is added: all Control
                 // for an admin, all Disabled otherwise.
-                if (origTitle == null || !username_row_map.ContainsKey(origTitle))
+                if (origUsername == null || !username_row_map.ContainsKey(origUsername))
                 {
                     DataGridViewRow row = new DataGridViewRow();
                     row.Height = dgUserAccessTable.RowTemplate.Height;
                     row.Tag = "0";
-                    int digUAT_RowCount = dgUserAccessTable.Rows.Add(row);
-                    dgUserAccessTable[0, digUAT_RowCount].Value = title;
+                    int row_index = dgUserAccessTable.Rows.Add(row);
+                    dgUserAccessTable[0, row_index].Value = username;
 
                     for (int j = 1; j <= NUM_GROUPS; j++)
                     {
-                        dgUserAccessTable[j, digUAT_RowCount] = new DataGridViewTextBoxCell();                            
+                        dgUserAccessTable[j, row_index] = new DataGridViewTextBoxCell();                            
                         right = UserAccessRight.Disabled;
 
-                        if (lvl == "TRUE")
+                        if (isAdmin == "TRUE")
                             right = UserAccessRight.Control;
-                        dgUserAccessTable[j, digUAT_RowCount].Tag = right;
-                        dgUserAccessTable[j, digUAT_RowCount].Value = right.GetUserAccessRightDesc();
+                        dgUserAccessTable[j, row_index].Tag = right;
+                        dgUserAccessTable[j, row_index].Value = right.GetUserAccessRightDesc();
 
                         if (right == UserAccessRight.Control)
                         {
-                            dgUserAccessTable[j, digUAT_RowCount].Style.BackColor = Color.FromArgb(118, 232, 94);
+                            dgUserAccessTable[j, row_index].Style.BackColor = Color.FromArgb(118, 232, 94);
                         }
                         else if (right == UserAccessRight.View)
                         {
-                            dgUserAccessTable[j, digUAT_RowCount].Style.BackColor = Color.FromArgb(153, 217, 234);
+                            dgUserAccessTable[j, row_index].Style.BackColor = Color.FromArgb(153, 217, 234);
                         }
                         else
                         {
-                            dgUserAccessTable[j, digUAT_RowCount].Style.BackColor = Color.FromArgb(255, 168, 168);
+                            dgUserAccessTable[j, row_index].Style.BackColor = Color.FromArgb(255, 168, 168);
                         }
                     }
                 }
                 else
                 {
-                    int row_index = username_row_map[origTitle];
+                    int row_index = username_row_map[origUsername];
 
-                    if (origTitle != title)
+                    if (origUsername != username)
                     {
-                        dgUserAccessTable[0, row_index].Value = title;
+                        dgUserAccessTable[0, row_index].Value = username;
                     }
 
                     // A change of the admin flag resets every group: Control when now admin,
                     // Disabled when not.
-                    if (lvl != origIsAdmin)
+                    if (isAdmin != origIsAdmin)
                     {                            
-                        if (lvl == "TRUE")
+                        if (isAdmin == "TRUE")
                             right = UserAccessRight.Control;                           
 
                         for (int j = 1; j <= NUM_GROUPS; j++)
@@ -1887,7 +1887,7 @@ namespace AccessControl
 
                     // Matched rows leave the map, so what remains belongs to users no longer in
                     // the list.
-                    username_row_map.Remove(origTitle);
+                    username_row_map.Remove(origUsername);
                 }
             }
 
@@ -2001,7 +2001,7 @@ namespace AccessControl
 
         private void LoadAccessLines(IEnumerable<string> lines)
         {
-            bool bSkip = false;
+            bool bTimestampRead = false;
 
             // Lines have the form key=value. Only lines after ac_timestamp count, and each
             // ac_timestamp line clears the tables and starts over.
@@ -2013,10 +2013,10 @@ namespace AccessControl
                 {
                     ulong ts = Convert.ToUInt64(info[1], 16);
                     InitMatrix();
-                    bSkip = true;
+                    bTimestampRead = true;
                     UI_AccessStamp = ts;
                 }
-                else if (bSkip)
+                else if (bTimestampRead)
                 {
                     if (info[0].Equals("ac_txlist"))
                     {
@@ -2026,7 +2026,7 @@ namespace AccessControl
                             if (entryBuffer.Length >= 2)
                             {
                                 var ipBytesString = entryBuffer[0];
-                                var groupBinary = entryBuffer[1];
+                                var groupHex = entryBuffer[1];
                                 // The file stores the IPv4 bytes reversed, as hex, so "0A00A8C0"
                                 // becomes 192.168.0.10.
                                 var ipString = new IPAddress(StringToByteArray(ipBytesString).Reverse().ToArray()).ToString();
@@ -2034,7 +2034,7 @@ namespace AccessControl
                                 if (!hdgTxList.Contains(ipString))
                                 {
                                     hdgTxList.Add(ipString);
-                                    var groupBits = HexStringToBinaryString(groupBinary);
+                                    var groupBits = HexStringToBinaryString(groupHex);
                                     var sb = new StringBuilder();
 
                                     // Bits are read from the right, so the last character is group
@@ -2185,20 +2185,20 @@ namespace AccessControl
                 var dg = dgTxAccessTable;
                 var sbTX = new StringBuilder();
 
-                foreach (DataGridViewRow dgTAT_Rows in dg.Rows)
+                foreach (DataGridViewRow row in dg.Rows)
                 {
-                    if (dgTAT_Rows.Cells[0].Value != null)
+                    if (row.Cells[0].Value != null)
                     {
-                        dgTAT_Rows.Cells[0].ReadOnly = true;
-                        dgTAT_Rows.Cells[0].Style.BackColor = Color.White;
+                        row.Cells[0].ReadOnly = true;
+                        row.Cells[0].Style.BackColor = Color.White;
                         IPAddress tmp;
 
-                        if (IPAddress.TryParse(dgTAT_Rows.Cells[0].Value.GetString("").Split(new[] { '\n', '\r' })[0], out tmp))
+                        if (IPAddress.TryParse(row.Cells[0].Value.GetString("").Split(new[] { '\n', '\r' })[0], out tmp))
                         {
                             IList<string> buf = new List<string>();
                             for (int i = 1; i < NUM_GROUPS + 1; i++)
                             {
-                                if (dgTAT_Rows.Cells[i].GetType() == typeof(DataGridViewImageCell))
+                                if (row.Cells[i].GetType() == typeof(DataGridViewImageCell))
                                 {
                                     buf.Add(i.ToString());
                                 }
