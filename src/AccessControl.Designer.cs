@@ -36,7 +36,7 @@ namespace AccessControl
             this.dgvcolLevel = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.dgvcolAdmin = new System.Windows.Forms.DataGridViewCheckBoxColumn();
             this.dgvcolExclusive = new System.Windows.Forms.DataGridViewCheckBoxColumn();
-            this.dgvcolOrgUsername = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.dgvcolOrigUsername = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.dgvcolOrigAdmin = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.dgvcolOrigExclusive = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.tpTxAccessTable = new System.Windows.Forms.TabPage();
@@ -171,7 +171,7 @@ namespace AccessControl
             this.dgvcolLevel,
             this.dgvcolAdmin,
             this.dgvcolExclusive,
-            this.dgvcolOrgUsername,
+            this.dgvcolOrigUsername,
             this.dgvcolOrigAdmin,
             this.dgvcolOrigExclusive});
             dataGridViewCellStyle2.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleLeft;
@@ -244,12 +244,12 @@ namespace AccessControl
             this.dgvcolExclusive.HeaderText = "Exclusive";
             this.dgvcolExclusive.Name = "dgvcolExclusive";
             // 
-            // dgvcolOrgUsername
+            // dgvcolOrigUsername
             // 
-            this.dgvcolOrgUsername.Frozen = true;
-            this.dgvcolOrgUsername.HeaderText = "hidOrigUsername";
-            this.dgvcolOrgUsername.Name = "dgvcolOrgUsername";
-            this.dgvcolOrgUsername.Visible = false;
+            this.dgvcolOrigUsername.Frozen = true;
+            this.dgvcolOrigUsername.HeaderText = "hidOrigUsername";
+            this.dgvcolOrigUsername.Name = "dgvcolOrigUsername";
+            this.dgvcolOrigUsername.Visible = false;
             // 
             // dgvcolOrigAdmin
             // 
@@ -485,7 +485,7 @@ namespace AccessControl
         private System.Windows.Forms.DataGridViewTextBoxColumn dgvcolLevel;
         private System.Windows.Forms.DataGridViewCheckBoxColumn dgvcolAdmin;
         private System.Windows.Forms.DataGridViewCheckBoxColumn dgvcolExclusive;
-        private System.Windows.Forms.DataGridViewTextBoxColumn dgvcolOrgUsername;
+        private System.Windows.Forms.DataGridViewTextBoxColumn dgvcolOrigUsername;
         private System.Windows.Forms.DataGridViewTextBoxColumn dgvcolOrigAdmin;
         private System.Windows.Forms.DataGridViewTextBoxColumn dgvcolOrigExclusive;
     }

@@ -91,7 +91,7 @@ namespace AccessControl
                 // Preselects the address already in selected_ip; otherwise the first one starting
                 // with "10.", since the list is sorted by address text.
                 int selected = -1;
-                int not_le_168 = -1;
+                int first_10_net = -1;
                 for (int i = 0; i <= sl.Count - 1; i++)
                 {
                     ComboBox1.Items.Add(sl.GetByIndex(i));
@@ -101,18 +101,18 @@ namespace AccessControl
                         if (sl.GetKey(i).Equals(selected_ip)) selected = i;
                     }
 
-                    if (not_le_168 == -1)
+                    if (first_10_net == -1)
                     {
-                        if (sl.GetKey(i).ToString().Substring(0, 3).Equals("10.")) not_le_168 = i;
+                        if (sl.GetKey(i).ToString().Substring(0, 3).Equals("10.")) first_10_net = i;
                     }
                 }
                 if (selected >= 0)
                 {
                     ComboBox1.SelectedIndex = selected;
                 }
-                else if (not_le_168 >= 0)
+                else if (first_10_net >= 0)
                 {
-                    ComboBox1.SelectedIndex = not_le_168;
+                    ComboBox1.SelectedIndex = first_10_net;
                 }
                 OK_Button.Focus();
             }

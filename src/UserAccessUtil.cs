@@ -9,7 +9,7 @@ namespace AccessControl
     /// </summary>
     public static class UserAccessUtil
     {
-        private static readonly string[] __UserAccessRight = new string[] { "Disabled", "View", "Control" };
+        private static readonly string[] UserAccessRightNames = new string[] { "Disabled", "View", "Control" };
 
         public const string USER_CONFIG_FILE = "user_config.txt";
         public const string USER_ACCESS_TABLE_FILE = "user_access_table.txt";
@@ -27,13 +27,13 @@ namespace AccessControl
             {
                 return "";
             }
-            if (index < 0 || index >= __UserAccessRight.Length)
+            if (index < 0 || index >= UserAccessRightNames.Length)
             {
                 return "";
             }
             else
             {
-                return __UserAccessRight[index];
+                return UserAccessRightNames[index];
             }
         }
         /// <summary>
