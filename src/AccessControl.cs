@@ -1153,13 +1153,13 @@ namespace AccessControl
             this.Invoke(new MethodInvoker(() =>
             {
                 lbAccessServer.BeginUpdate();
-                var obj = lbAccessServer.Items;
+                var items = lbAccessServer.Items;
                 // Items are replaced in place, never added or removed, so the count taken at the
                 // start stays valid.
-                for (int i = 0, c = obj.Count; i < c; i++)
+                for (int i = 0, c = items.Count; i < c; i++)
                 {
                     string ip;
-                    string[] ipList = obj[i].GetString("").Split(new[] { ' ' }, 2);
+                    string[] ipList = items[i].GetString("").Split(new[] { ' ' }, 2);
 
                     if (ipList[0].StartsWith("("))
                     {
@@ -1174,12 +1174,12 @@ namespace AccessControl
                     {
                         if (ip == AccessServerIP)
                         {
-                            obj[i] = "(M)" + ip + " " + ipList[1];
-                            lbAccessServer.SelectedItem = obj[i];
+                            items[i] = "(M)" + ip + " " + ipList[1];
+                            lbAccessServer.SelectedItem = items[i];
                         }
                         else if (ipList[0].StartsWith("(M)"))
                         {
-                            obj[i] = ip + " " + ipList[1];
+                            items[i] = ip + " " + ipList[1];
                         }
                     }
 
@@ -1187,15 +1187,15 @@ namespace AccessControl
                     {
                         if (ip == AccessSlaveIP)
                         {
-                            obj[i] = "(S)" + ip + " " + ipList[1];
+                            items[i] = "(S)" + ip + " " + ipList[1];
                             if (string.IsNullOrEmpty(AccessServerIP))
                             {
-                                lbAccessServer.SelectedItem = obj[i];
+                                lbAccessServer.SelectedItem = items[i];
                             }
                         }
                         else if (ipList[0].StartsWith("(S)"))
                         {
-                            obj[i] = ip + " " + ipList[1];
+                            items[i] = ip + " " + ipList[1];
                         }
                     }
                 }
